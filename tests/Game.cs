@@ -96,12 +96,20 @@ namespace KingBean.Tests
 		}
 
 		/// <summary>
+		/// Holds the buttons until the next line.
+		/// </summary>
+		public void hold(string buttons)
+		{
+			process.StandardInput.WriteLine(buttons);
+		}
+
+		/// <summary>
 		/// Holds the buttons for one frame.
 		/// </summary>
 		public void press(string buttons)
 		{
-			process.StandardInput.WriteLine(buttons);
-			process.StandardInput.WriteLine();
+			hold(buttons);
+			hold("");
 		}
 
 		/// <summary>

@@ -24,9 +24,11 @@ namespace KingBean.Tests
 			Game.emptyDocuments();
 			using (Game game = new Game())
 			{
+				// Select held while it loads brings the waffle bean.
+				game.hold("select");
 				int logo = game.waitScreen("logo/logo.png", 0);
 				int music = game.waitFor(l => l == "music: Resources/audio/track1.mp3", logo);
-				game.waitScreen("\"Press Start\"", music);
+				Assert.Contains("waffle/", game.since(game.waitScreen("\"Press Start\"", music))[0]);
 				game.toMenu();
 				Assert.Contains(game.since(0), l => l.Contains("words/play.png words/howto.png words/settings.png".Replace("words/", "Resources/words/")));
 			}
