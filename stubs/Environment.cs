@@ -64,7 +64,7 @@ namespace Sce.PlayStation.Core.Environment
 				foreach (string word in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
 				{
 					GamePadButtons b;
-					if (Enum.TryParse(word, true, out b))
+					if (Enum.TryParse(word, true, out b) && Enum.IsDefined(b))
 						Held |= b;
 				}
 				Pressed = Held;
