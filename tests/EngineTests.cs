@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ConsoleEngine;
@@ -15,6 +16,20 @@ namespace KingBean.Tests
 		public static string data(string file)
 		{
 			return Path.Combine(System.AppContext.BaseDirectory, "data", file);
+		}
+
+		/// <summary>
+		/// Reads under a culture that writes decimals with a comma and groups digits with a space.
+		/// </summary>
+		public static T commaDecimals<T>(System.Func<T> read)
+		{
+			CultureInfo was = CultureInfo.CurrentCulture;
+			CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			comma.NumberFormat.NumberGroupSeparator = " ";
+			CultureInfo.CurrentCulture = comma;
+			try { return read(); }
+			finally { CultureInfo.CurrentCulture = was; }
 		}
 
 		public static ConsoleCore console()
@@ -207,11 +222,11 @@ namespace KingBean.Tests
 			Assert.Equal(new GameFrameInterface[] { bottom }, w.frames);
 		}
 
-		private static SpriteUV pose(int time, bool flip)
+		private static SpriteUV pose(int time, bool flip, int animation = 0)
 		{
 			Game.link();
 			Scene scene = new Scene();
-			new PSMSpriterModel(data("").TrimEnd('/') + "/", "model.scml").draw(0, 200, 100, 1, flip, 0, Vector4.One, time, scene);
+			new PSMSpriterModel(data("").TrimEnd('/') + "/", "model.scml").draw(0, 200, 100, 1, flip, animation, Vector4.One, time, scene);
 			Assert.Equal(2, scene.Children.Count);
 			return (SpriteUV)scene.Children[0];
 		}
@@ -229,6 +244,10 @@ namespace KingBean.Tests
 			Assert.Equal(250, back.Position.X, 3);
 			Assert.Equal(40 * System.MathF.PI / 180, back.Angle, 3);
 			Assert.Equal(s.Position, pose(1250, false).Position);
+			// Dot decimals are read the same under a comma culture.
+			Assert.Equal(s.Pivot, commaDecimals(() => pose(250, false)).Pivot);
+			// Toward a key whose object has no file, the pose stays as it is.
+			Assert.Equal(new Vector2(220, 110), pose(250, false, 1).Position);
 		}
 
 		[Fact]

@@ -21,6 +21,8 @@ namespace KingBean.Tests
 			Map m = map();
 			Assert.Equal(new int[] { 1, 2, 3, 4, 5, 18 }, new int[] { m.getTileId(0, 0, 1), m.getTileId(3, 0, 1), m.getTileId(2, 1, 1), m.getTileId(1, 2, 1), m.getTileId(3, 2, 1), m.getTileId(3, 2, 2) });
 			Assert.Equal(0, m.getTileId(1, 0, 1));
+			// The layer's dot-decimal opacity is read under a comma culture too.
+			Assert.Equal(18, EngineTests.commaDecimals(() => map()).getTileId(3, 2, 2));
 		}
 
 		[Fact]

@@ -1127,8 +1127,8 @@ namespace KingBean
             }
             snd_tick.Play();
             transition();
-            // otime is where the frame delta is measured from. It starts at 0, so the first game
-            // frame's delta covers all time since start-up.
+            // otime is where the frame delta is measured from. It is reset as a level is entered,
+            // so the first game frame's delta does not cover the time spent outside the level.
             long otime = 0;
             while (true)
             {
@@ -1152,6 +1152,7 @@ namespace KingBean
                             mode = mode_game;
                             pause = false;
                             transition();
+                            otime = sw.ElapsedMilliseconds;
                         }
                         else if (menuOption == 2)
                         {
@@ -1175,6 +1176,7 @@ namespace KingBean
                         mode = mode_game;
                         pause = false;
                         transition();
+                        otime = sw.ElapsedMilliseconds;
                     }
                     else if (Input2.GamePad0.Circle.Press || Input2.GamePad0.Triangle.Press) {
                         mode = mode_menu;
@@ -1250,10 +1252,19 @@ namespace KingBean
                             else if (menuOption == 1)
                             {
                                 snd_tick.Play();
+                                // The old level's script is stopped, so its narration does not
+                                // carry on over the restarted level.
+                                if (running_script != null)
+                                {
+                                    running_script.stop();
+                                    running_script.destroy();
+                                    running_script = null;
+                                }
                                 loading(splash_bg);
                                 numMoves = 0;
                                 loadLevel();
                                 transition();
+                                otime = sw.ElapsedMilliseconds;
                                 mode = mode_game;
                             }
                             else if (menuOption == 2)

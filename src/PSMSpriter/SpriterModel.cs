@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -25,7 +26,16 @@ namespace PSMSpriter
 
         public PSMSpriterModel(string folder, string file)
         {
-            loadFile(folder, file);
+            try
+            {
+                loadFile(folder, file);
+            }
+            catch
+            {
+                // A load that fails part way releases the textures it had already created.
+                destroy();
+                throw;
+            }
         }
 
         /// <summary>
@@ -212,14 +222,14 @@ namespace PSMSpriter
                                 {
                                     int ref_folder = int.Parse(objectRef.Attributes["folder"].Value);
                                     int ref_file = int.Parse(objectRef.Attributes["file"].Value);
-                                    float ref_x = objectRef.Attributes["x"] == null ? 0 : float.Parse(objectRef.Attributes["x"].Value);
-                                    float ref_y = objectRef.Attributes["y"] == null ? 0 : float.Parse(objectRef.Attributes["y"].Value);
-                                    float ref_scale_x = objectRef.Attributes["scale_x"] == null ? 1 : float.Parse(objectRef.Attributes["scale_x"].Value);
-                                    float ref_scale_y = objectRef.Attributes["scale_y"] == null ? 1 : float.Parse(objectRef.Attributes["scale_y"].Value);
-                                    float ref_angle = objectRef.Attributes["angle"] == null ? 0 : float.Parse(objectRef.Attributes["angle"].Value);
-                                    float ref_pivot_x = objectRef.Attributes["pivot_x"] == null ? 0 : float.Parse(objectRef.Attributes["pivot_x"].Value);
+                                    float ref_x = objectRef.Attributes["x"] == null ? 0 : float.Parse(objectRef.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                                    float ref_y = objectRef.Attributes["y"] == null ? 0 : float.Parse(objectRef.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                                    float ref_scale_x = objectRef.Attributes["scale_x"] == null ? 1 : float.Parse(objectRef.Attributes["scale_x"].Value, CultureInfo.InvariantCulture);
+                                    float ref_scale_y = objectRef.Attributes["scale_y"] == null ? 1 : float.Parse(objectRef.Attributes["scale_y"].Value, CultureInfo.InvariantCulture);
+                                    float ref_angle = objectRef.Attributes["angle"] == null ? 0 : float.Parse(objectRef.Attributes["angle"].Value, CultureInfo.InvariantCulture);
+                                    float ref_pivot_x = objectRef.Attributes["pivot_x"] == null ? 0 : float.Parse(objectRef.Attributes["pivot_x"].Value, CultureInfo.InvariantCulture);
                                     // Missing pivot_y defaults to 1 while pivot_x defaults to 0.
-                                    float ref_pivot_y = objectRef.Attributes["pivot_y"] == null ? 1 : float.Parse(objectRef.Attributes["pivot_y"].Value);
+                                    float ref_pivot_y = objectRef.Attributes["pivot_y"] == null ? 1 : float.Parse(objectRef.Attributes["pivot_y"].Value, CultureInfo.InvariantCulture);
                                     PSMSpriterModel.debug(">    adding obj");
                                     psm_key.addObject(new PSMSpriterObject(ref_folder, ref_file, ref_x, ref_y, ref_angle, ref_scale_x, ref_scale_y, ref_pivot_x, ref_pivot_y));
                                 }
@@ -260,13 +270,13 @@ namespace PSMSpriter
                                     }
                                     int ref_file = int.Parse(objectRef.Attributes["file"].Value);
                                     int ref_folder = int.Parse(objectRef.Attributes["folder"].Value);
-                                    float ref_x = objectRef.Attributes["x"] == null ? 0 : float.Parse(objectRef.Attributes["x"].Value);
-                                    float ref_y = objectRef.Attributes["y"] == null ? 0 : float.Parse(objectRef.Attributes["y"].Value);
-                                    float ref_scale_x = objectRef.Attributes["scale_x"] == null ? 1 : float.Parse(objectRef.Attributes["scale_x"].Value);
-                                    float ref_scale_y = objectRef.Attributes["scale_y"] == null ? 1 : float.Parse(objectRef.Attributes["scale_y"].Value);
-                                    float ref_angle = objectRef.Attributes["angle"] == null ? 0 : float.Parse(objectRef.Attributes["angle"].Value);
-                                    float ref_pivot_x = objectRef.Attributes["pivot_x"] == null ? 0 : float.Parse(objectRef.Attributes["pivot_x"].Value);
-                                    float ref_pivot_y = objectRef.Attributes["pivot_y"] == null ? 1 : float.Parse(objectRef.Attributes["pivot_y"].Value);
+                                    float ref_x = objectRef.Attributes["x"] == null ? 0 : float.Parse(objectRef.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                                    float ref_y = objectRef.Attributes["y"] == null ? 0 : float.Parse(objectRef.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                                    float ref_scale_x = objectRef.Attributes["scale_x"] == null ? 1 : float.Parse(objectRef.Attributes["scale_x"].Value, CultureInfo.InvariantCulture);
+                                    float ref_scale_y = objectRef.Attributes["scale_y"] == null ? 1 : float.Parse(objectRef.Attributes["scale_y"].Value, CultureInfo.InvariantCulture);
+                                    float ref_angle = objectRef.Attributes["angle"] == null ? 0 : float.Parse(objectRef.Attributes["angle"].Value, CultureInfo.InvariantCulture);
+                                    float ref_pivot_x = objectRef.Attributes["pivot_x"] == null ? 0 : float.Parse(objectRef.Attributes["pivot_x"].Value, CultureInfo.InvariantCulture);
+                                    float ref_pivot_y = objectRef.Attributes["pivot_y"] == null ? 1 : float.Parse(objectRef.Attributes["pivot_y"].Value, CultureInfo.InvariantCulture);
                                     PSMSpriterModel.debug("*    adding obj");
                                     psm_key.addObject(new PSMSpriterObject(ref_folder, ref_file, ref_x, ref_y, ref_angle, ref_scale_x, ref_scale_y, ref_pivot_x, ref_pivot_y));
                                 }
@@ -373,15 +383,15 @@ namespace PSMSpriter
                     float object_angle = 0;
                     float object_pivot_x;
                     float object_pivot_y;
-                    if (tweenTo != null)
+                    if (tweenTo != null && tweenTo.objects.Count > 0)
                     {
                         // Fraction of the way between this key and the next. If the next key's
                         // time is earlier it is the wrapped first key, and the animation length is
                         // used as its time. Example: this key at 800, next at 0, length 1000, time
                         // 900 gives (900-800)/(1000-800) = 0.5.
                         float change = ((float)time_ms - (float)time) / ((tweenTo.time < time ? length : tweenTo.time) - (float)time);
-                        // Only the first object of the target key is used; the target key must
-                        // hold at least one object.
+                        // Only the first object of the target key is used; a target key with no
+                        // objects leaves the pose as it is.
                         PSMSpriterObject object_second = (PSMSpriterObject)tweenTo.objects[0];
                         object_x = Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.Lerp(object_current.x, object_second.x, change);
                         object_y = Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.Lerp(object_current.y, object_second.y, change);

@@ -80,13 +80,13 @@ namespace TiledMax
 			return default_value;
 		}
 		/// <summary>
-		/// Unlike the other readers, this one defaults to 1; double.Parse uses the current culture.
+		/// Unlike the other readers, this one defaults to 1; the value is read with a dot decimal, whatever the culture.
 		/// </summary>
 		public static double ReadDouble(this XmlNode node, string tag_name, double default_value =1)
 		{
 			if(node.Attributes != null)
 			{
-				return node.Attributes[tag_name] != null ? double.Parse(node.Attributes[tag_name].Value) : default_value;
+				return node.Attributes[tag_name] != null ? double.Parse(node.Attributes[tag_name].Value, System.Globalization.CultureInfo.InvariantCulture) : default_value;
 			}
 			return default_value;
 		}
