@@ -826,14 +826,13 @@ namespace KingBean
             int yoff = 32;
 
             drawText(words_level, 20, height - 20, new Vector2(0, 1));
-            // words_x (20) is used here as a plain pixel margin from the right and top edges.
-            drawText(words_moves, width - words_x, height - words_x, new Vector2(1, 1));
+            drawText(words_moves, width - 20, height - 20, new Vector2(1, 1));
 
             drawNumber(1 + current_level, 110, height - 80);
             drawNumber(moves[current_level], width - 110, height - 80);
 
-            // words_completed equals 13, so this branch covers the first world, levels 0 to 12.
-            if (current_level < words_completed)
+            // The first world covers levels 0 to 12.
+            if (current_level < 13)
             {
                 drawText(words_grass, width / 2, height - 60 + yoff, new Vector2(0.5f, 1));
                 island.draw(width / 2, height / 2 - 60 + yoff, scene);
@@ -903,7 +902,7 @@ namespace KingBean
             
             // The bean marker moves 64 px per level within the world. It starts at 96, which
             // centres it on the first column.
-            bean.draw(0, 96+current_level % 13 * 64, height/4+yoff, 0.3f, false, 5, Vector4.One, time, scene);
+            bean.draw(0, 96+current_level % 13 * 64, height/4+yoff, 0.3f, false, anim_walk, Vector4.One, time, scene);
 
             Label lb1 = new Label("press × button to select level or ○ button to go back", fm);
             lb1.Position = new Vector2(148, 8);
@@ -1678,10 +1677,10 @@ namespace KingBean
                     // switch above from reading it.
                     bean_anim_time += (int)delta;
                     int wid = numbers[0].Texture.Width;
-                    drawText(words_moves, width - wid * 2 - words_x, height - 10, new Vector2(1, 1));
+                    drawText(words_moves, width - wid * 2 - 20, height - 10, new Vector2(1, 1));
                     drawNumber(numMoves, width - wid - 10, height - 10);
 
-                    if (running_script != null && running_script.draw(scene, fm, words_x, words_x))
+                    if (running_script != null && running_script.draw(scene, fm, 20, 20))
                         running_script = null;
 
                     bean.draw(0, (bean_x)*64+32+bean_osx, (7-bean_y)*64-bean_osy, 0.3f, bean_flip, bean_anim, Vector4.One, bean_anim_time, scene);
@@ -1691,10 +1690,9 @@ namespace KingBean
                         pause_bg.draw(width / 2 + 32, height / 3 - 32, scene);
 
                         drawMenuOption(words_completed, width / 2, height /4*3, true, (int)otime);
-                        // words_settings (16) is used here as a pixel offset. A new record sets it
-                        // to 0, which moves the moves and record lines to make room for the
-                        // banner.
-                        int lmo_offset = words_settings;
+                        // A new record sets this offset to 0, which moves the moves and record
+                        // lines to make room for the banner.
+                        int lmo_offset = 16;
                         if (numMoves < lastNumMoves)
                         {
                             drawMenuOption(words_new_record, width / 2, height / 2 +  64 , false, (int)otime);
@@ -1702,11 +1700,11 @@ namespace KingBean
                         }
 
 
-                        drawMenuOption(words_moves, width / 2 -32, height /2 +32 -words_settings+lmo_offset, false, (int)otime);
-                        drawNumber(numMoves, width / 2 + 64, height / 2 +32+words_settings-words_settings+lmo_offset, true);
+                        drawMenuOption(words_moves, width / 2 -32, height /2 +32 -16+lmo_offset, false, (int)otime);
+                        drawNumber(numMoves, width / 2 + 64, height / 2 +32+lmo_offset, true);
 
                         drawMenuOption(words_record, width / 2 - 32, height / 2 - 32+lmo_offset, false, (int)otime);
-                        drawNumber(lastNumMoves, width / 2 + 64, height / 2 - 32+words_settings+lmo_offset, true);
+                        drawNumber(lastNumMoves, width / 2 + 64, height / 2 - 32+16+lmo_offset, true);
                     }
                     if (pause)
                     {
