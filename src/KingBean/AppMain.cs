@@ -25,7 +25,7 @@ namespace KingBean
         private const int mode_menu = 0;
         private const int mode_level_select = 1;
         private const int mode_game = 2;
-        private const int mode_about = 3;
+        private const int mode_settings = 3;
 
         /// <summary>
         /// -1 means the tutorial. Levels 0 to 38 map to the resource folders level_1 to level_39.
@@ -1155,8 +1155,7 @@ namespace KingBean
                         }
                         else if (menuOption == 2)
                         {
-                            // The third menu entry is settings, which runs under mode_about.
-                            mode = mode_about;
+                            mode = mode_settings;
                             snd_tick.Play();
                             menuOption = 0;
                             transition();
@@ -1184,7 +1183,7 @@ namespace KingBean
                         transition();
                     }
                 }
-                else if (mode == mode_about)
+                else if (mode == mode_settings)
                 {
                     settingsScreen(bg, cc, null, (int)sw.ElapsedMilliseconds);
                     if (Input2.GamePad0.Start.Press || Input2.GamePad0.Cross.Press)
