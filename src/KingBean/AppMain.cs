@@ -564,8 +564,6 @@ namespace KingBean
             // build up across a long load.
             scene.AddChild(title);
 
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             Director.Instance.Update();
             Director.Instance.Render();
             Director.Instance.GL.Context.SwapBuffers();
@@ -641,7 +639,7 @@ namespace KingBean
             SystemEvents.CheckEvents();
             scene.RemoveAllChildren(true);
             if (bg != null)
-                bg.draw(-85-(int)(System.Math.Sin(((double)time_f)/10000.0*System.Math.PI*2)*80), 0, scene);
+                bg.draw(-85-(int)(System.Math.Sin(time_f/10000.0*System.Math.PI*2)*80), 0, scene);
 
             pause_bg.center = true;
             pause_bg.draw(width/2+32, height/3-32, scene);
@@ -801,11 +799,10 @@ namespace KingBean
             // The particle world draws into its own scene reference, so it has to follow the swap.
             // Otherwise particles would land on the scene that is fading out.
             w.scene = scene;
-            Director h = Director.Instance;
             TransitionDirectionalFade td = new TransitionDirectionalFade(scenes[sceneIndex]);
             td.Duration = 1.0f;
             td.Tween = ((float x) => Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 3.0f));
-            h.ReplaceScene(td);
+            Director.Instance.ReplaceScene(td);
         }
         public static void pauseMenu(ConsoleCore cc, int time)
         {
@@ -1075,8 +1072,8 @@ namespace KingBean
             // to fit, and width and height are then kept at the virtual size.
             if (width != 960 || height != 544)
             {
-                scenes[0].Scale = new Vector2((float)width/(float)960, (float)height/(float)544);
-                scenes[1].Scale = new Vector2((float)width/(float)960, (float)height/(float)544);
+                scenes[0].Scale = new Vector2((float)width/960, (float)height/544);
+                scenes[1].Scale = new Vector2((float)width/960, (float)height/544);
                 width = 960;
                 height = 544;
             }
@@ -1333,15 +1330,12 @@ namespace KingBean
                                     loading(bg);
                                     if (level_number != -1)
                                     {
-                                        if (level_number != -1)
-                                        {
-                                            completed[level_number] = true;
-                                            // The record is replaced only by a strictly lower
-                                            // count. The stored default of 99 is beaten by any
-                                            // finish under 99 moves.
-                                            if (lastNumMoves > numMoves)
-                                                moves[level_number] = numMoves;
-                                        }
+                                        completed[level_number] = true;
+                                        // The record is replaced only by a strictly lower count.
+                                        // The stored default of 99 is beaten by any finish under
+                                        // 99 moves.
+                                        if (lastNumMoves > numMoves)
+                                            moves[level_number] = numMoves;
                                     }
                                     saveData();
                                     if (level_number == -1)
@@ -1355,7 +1349,7 @@ namespace KingBean
                             case action_right:
                               if (bean_anim_time < 700)
                               {
-                                  bean_osx = (int)(((float)(bean_anim_time)) / 700.0f * 64.0f);
+                                  bean_osx = (int)(bean_anim_time / 700.0f * 64.0f);
                               }
                               else
                               {
@@ -1368,15 +1362,11 @@ namespace KingBean
                             case action_fall:
                               if (bean_anim_time < 500)
                               {
-                                  bean_osy = (int)(((float)(bean_anim_time)) / 500.0f * 64.0f);
+                                  bean_osy = (int)(bean_anim_time / 500.0f * 64.0f);
                               }
                               else
                               {
                                   bean_action = action_idle;
-                                  // The climb ends once less than one frame's worth of time is
-                                  // left. This is 1000 ms minus the last frame's delta, so the
-                                  // step onto the ledge lands on the last frame the climb
-                                  // animation is shown, not one frame after it.
                                   bean_anim = anim_idle;
                                   bean_osy = 0;
                                   bean_y++;
@@ -1388,7 +1378,7 @@ namespace KingBean
                             case action_left:
                               if (bean_anim_time < 700)
                               {
-                                  bean_osx = -(int)(((float)(bean_anim_time)) / 700.0f * 64.0f);
+                                  bean_osx = -(int)(bean_anim_time / 700.0f * 64.0f);
                               }
                               else
                               {
@@ -1399,6 +1389,10 @@ namespace KingBean
                               }
                              break;
                             case action_climb_right:
+                              // The climb ends once less than one frame's worth of time is
+                              // left. This is 1000 ms minus the last frame's delta, so the
+                              // step onto the ledge lands on the last frame the climb
+                              // animation is shown, not one frame after it.
                               if (bean_anim_time < (1000-delta))
                               {
 
@@ -1433,7 +1427,7 @@ namespace KingBean
                             case action_push_right:
                               if (bean_anim_time < 1000)
                               {
-                                  bean_osx = (int)(((float)(bean_anim_time)) / 1000.0f * 64.0f);
+                                  bean_osx = (int)(bean_anim_time / 1000.0f * 64.0f);
                               }
                               else
                               {
@@ -1450,7 +1444,7 @@ namespace KingBean
                             case action_pull_right:
                               if (bean_anim_time < 1000)
                               {
-                                  bean_osx = (int)(((float)(bean_anim_time)) / 1000.0f * 64.0f);
+                                  bean_osx = (int)(bean_anim_time / 1000.0f * 64.0f);
                               }
                               else
                               {
@@ -1466,7 +1460,7 @@ namespace KingBean
                             case action_push_left:
                               if (bean_anim_time < 1000)
                               {
-                                  bean_osx = -((int)(((float)(bean_anim_time)) / 1000.0f * 64.0f));
+                                  bean_osx = -(int)(bean_anim_time / 1000.0f * 64.0f);
                               }
                               else
                               {
@@ -1483,7 +1477,7 @@ namespace KingBean
                             case action_pull_left:
                               if (bean_anim_time < 1000)
                               {
-                                  bean_osx = -((int)(((float)(bean_anim_time)) / 1000.0f * 64.0f));
+                                  bean_osx = -(int)(bean_anim_time / 1000.0f * 64.0f);
                               }
                               else
                               {
