@@ -169,7 +169,7 @@ namespace KingBean.Tests
 		{
 			World w = world();
 			Entity e = new Entity(128, 128);
-			e.frame = 0; e.frameMax = 2; e.f2l = 3;
+			e.frame = 0; e.frameMax = 2; e.nextFrameMax = 3;
 			AnimatedSpriteRenderer r = new AnimatedSpriteRenderer();
 			for (int i = 0; i < 75; i++) r.draw(e, w);
 			string steps = string.Concat(drawn(w.console, 1).Select(s => s.TileIndex2D.X));

@@ -44,10 +44,10 @@ namespace ConsoleEngine
 			tiles.Texture.SetFilter(TextureFilterMode.Disabled);
 		}
 		
-		public void loadSpritesBig (string file,int hc, int vc) {
-			tile_horiz_count_big = hc;
-			tile_vert_count_big = vc;
-			tilesBig = new TextureInfo(new Texture2D(file,false),new Vector2i(hc,vc));
+		public void loadSpritesBig (string file,int horizontal_count, int vertical_count) {
+			tile_horiz_count_big = horizontal_count;
+			tile_vert_count_big = vertical_count;
+			tilesBig = new TextureInfo(new Texture2D(file,false),new Vector2i(horizontal_count,vertical_count));
 			tilesBig.Texture.SetFilter(TextureFilterMode.Disabled);
 		}
 		

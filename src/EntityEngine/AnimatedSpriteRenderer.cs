@@ -43,11 +43,11 @@ namespace EntityEngine
                 // The exact equality means a frame already past frameMax*15, for example after
                 // frameMax drops, never wraps.
                 if (e.frame == e.frameMax*15) {
-                    // A queued f2l becomes the new frame count once the current cycle ends.
-                    if (e.f2l != -1)
+                    // A queued nextFrameMax becomes the new frame count once the current cycle ends.
+                    if (e.nextFrameMax != -1)
                     {
-                        e.frameMax = e.f2l;
-                        e.f2l = -1;
+                        e.frameMax = e.nextFrameMax;
+                        e.nextFrameMax = -1;
                     }
                     e.frame = 0;
                 }

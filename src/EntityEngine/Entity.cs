@@ -13,7 +13,7 @@ namespace EntityEngine
         /// <summary>
         /// Frame count to switch to once the current animation finishes; -1 means keep looping.
         /// </summary>
-        public int f2l = -1;
+        public int nextFrameMax = -1;
         public bool xflip = false;
         public bool flash = false;
 		public bool yflip = false;

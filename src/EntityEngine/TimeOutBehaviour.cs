@@ -13,14 +13,14 @@ namespace EntityEngine
 
         #region Behaviour Members
 
-        public void Perform(Entity e, World w, List<Behaviour> lbr, List<Entity> ler, int delta)
+        public void Perform(Entity e, World w, List<Behaviour> removeBehaviour, List<Entity> removeEntity, int delta)
         {
             // Time is in the same units as delta; the entity is queued for removal at zero or
             // below, and is queued again each call while it is still in the list.
             time -= delta;
             if (time <= 0)
             {
-                ler.Add(e);
+                removeEntity.Add(e);
             }
         }
 

@@ -22,7 +22,7 @@ namespace EntityEngine
 
         #region Behaviour Members
 
-        public void Perform(Entity e, World wo,List<Behaviour> lbr, List<Entity> ler, int delta)
+        public void Perform(Entity e, World wo,List<Behaviour> removeBehaviour, List<Entity> removeEntity, int delta)
         {
             // Scales movement to the frame time: 15 ms counts as one step, so 30 ms moves twice as
             // far.
@@ -57,7 +57,7 @@ namespace EntityEngine
                 e.h -= thisSlowDown * 10;
                 // An entity shrunk to zero size is queued for removal; the removal itself happens
                 // after all behaviours have run.
-                if(e.w <= 0 || e.h <= 0) ler.Add(e);
+                if(e.w <= 0 || e.h <= 0) removeEntity.Add(e);
             }
 
             e.rot += thisSlowDown;
@@ -70,7 +70,7 @@ namespace EntityEngine
             // treats x, y as the top-left corner, unlike the centred hitbox.
             if (osd && (e.x > woffsetX + wwidth|| e.x + e.w < woffsetX || e.y > woffsetY + wheight || e.y + e.h < woffsetY))
             {
-                ler.Add(e);
+                removeEntity.Add(e);
             }
         }
 

@@ -369,7 +369,7 @@ namespace EntityEngine
 			e.xv = (float)(r.NextDouble()-r.NextDouble())*12.0f;
 			// Rocks have no minimum lift: rock3 rises [0, 1), rock2 [0, 2) and rock1 [0, 4), so
 			// the pieces mostly tumble sideways.
-			e.yv = (float)(r.NextDouble());
+			e.yv = (float)r.NextDouble();
 			e.addBehaviour(new VeclocityBehaviour(true));
 			particles.Add(e);
 		}

@@ -56,7 +56,7 @@ namespace PSMSpriter
         /// Entity and animation are list indices, not XML ids; an index out of range throws.
         /// time_ms may be any non-negative value and is wrapped by the animation length.
         /// </summary>
-        public void draw(int entity, float x, float y, float scale, bool flip_h, int animation, Vector4 col, int time_ms, Sce.PlayStation.HighLevel.GameEngine2D.Scene scene)
+        public void draw(int entity, float x, float y, float scale, bool flip_h, int animation, Vector4 col, int time_ms, Scene scene)
         {
             PSMSpriterEntity ent = entities[entity];
             ent.draw(x, y, scale, flip_h, animation, col, time_ms, scene, folders);
@@ -164,7 +164,7 @@ namespace PSMSpriter
         /// <summary>
         /// The animation argument is a list position; no lookup by animation id happens.
         /// </summary>
-        public void draw(float x, float y, float scale, bool flip_h, int animation, Vector4 col, int time_ms, Sce.PlayStation.HighLevel.GameEngine2D.Scene scene, List<List<PSMSpriterFile>> folders)
+        public void draw(float x, float y, float scale, bool flip_h, int animation, Vector4 col, int time_ms, Scene scene, List<List<PSMSpriterFile>> folders)
         {
             PSMSpriterAnimation anim = animations[animation];
             anim.draw(x, y, scale, flip_h, col, time_ms, scene, folders);
@@ -435,7 +435,7 @@ namespace PSMSpriter
 
                     TextureInfo texture = folders[object_current.folder][object_current.file].texture;
                     last = texture;
-                    Sce.PlayStation.HighLevel.GameEngine2D.SpriteUV sprite = new SpriteUV(texture);
+                    SpriteUV sprite = new SpriteUV(texture);
 
                     // The quad takes the texture's pixel size, so scale and object scale multiply
                     // against the image size.
@@ -531,16 +531,16 @@ namespace PSMSpriter
         public int folder;
         public int file;
 
-        public PSMSpriterFile(string file, int folderID, int fileID)
+        public PSMSpriterFile(string path, int folderID, int fileID)
         {
             folder = folderID;
             this.file = fileID;
             // Folds double slashes made when the folder string and the file name both carry a
             // separator.
-            file = file.Replace("//", "/");
+            path = path.Replace("//", "/");
             // Texture files are loaded here, during parsing, so a missing image fails the whole
             // model load.
-            texture = new TextureInfo(new Texture2D(file, false), new Vector2i(16, 16));
+            texture = new TextureInfo(new Texture2D(path, false), new Vector2i(16, 16));
         }
     }
 }
