@@ -43,7 +43,8 @@ namespace EntityEngine
                 // The exact equality means a frame already past frameMax*15, for example after
                 // frameMax drops, never wraps.
                 if (e.frame == e.frameMax*15) {
-                    // A queued nextFrameMax becomes the new frame count once the current cycle ends.
+                    // A queued nextFrameMax becomes the new frame count once the current cycle
+                    // ends.
                     if (e.nextFrameMax != -1)
                     {
                         e.frameMax = e.nextFrameMax;
